@@ -23,8 +23,9 @@ public static class SurfacePolicy
         Guard.NotNull(op, nameof(op));
 
         // The trailing underscore is checked before the out flag, so an operator that is both
-        // reports InPlace.
-        if (Guard.EndsWith(op.OpName, '_'))
+        // reports InPlace. A dunder such as __and__ ends in "_" too; only its "__i" form
+        // (__iand__) is in place.
+        if (op.OpName.StartsWith("__", StringComparison.Ordinal) ? op.OpName.StartsWith("__i", StringComparison.Ordinal) : Guard.EndsWith(op.OpName, '_'))
         {
             return SurfaceExclusion.InPlace;
         }
@@ -99,8 +100,9 @@ public static class SurfacePolicy
                 }
             }
 
+            // A C# array parameter can only default to null, so a list default such as [] or 1 reads null.
             var defaultLiteral = args[i].Default is not null && !laterRequired
-                ? DefaultLiteral(args[i].Default!)
+                ? (args[i].ParsedType.IsList ? "null" : DefaultLiteral(args[i].Default!))
                 : null;
 
             parameters.Add(new CleanParameter(CamelCase(args[i].Name), SurfaceType(args[i].ParsedType), defaultLiteral));

@@ -36,7 +36,7 @@ public enum SurfaceExclusion
     /// <summary>Ergonomically wrappable.</summary>
     None,
 
-    /// <summary>An in-place variant (name ends in <c>_</c>) — restated by parenthesising the pure base.</summary>
+    /// <summary>An in-place variant (name ends in <c>_</c>, or a dunder such as <c>__iand__</c>) — restated by parenthesising the pure base.</summary>
     InPlace,
 
     /// <summary>An explicit <c>.out</c> variant — an aliasing escape hatch.</summary>

@@ -12,6 +12,12 @@ public class SurfacePolicyTests
         Assert.Equal(SurfaceExclusion.Out, SurfacePolicy.Exclusion(Bundled["abs.out"]));
         Assert.True(SurfacePolicy.IsErgonomic(Bundled["add.Scalar"]));
         Assert.False(SurfacePolicy.IsErgonomic(Bundled["abs.out"]));
+
+        var dunders = IrCatalogTests.LoadOperators(
+            """{"name":"__and__.Tensor","opName":"__and__","overloadName":"Tensor","arguments":[{"name":"self","type":"Tensor"},{"name":"other","type":"Tensor"}],"returns":[{"type":"Tensor"}],"variants":["Method"]}""",
+            """{"name":"__iand__.Tensor","opName":"__iand__","overloadName":"Tensor","arguments":[{"name":"self","type":"Tensor"},{"name":"other","type":"Tensor"}],"returns":[{"type":"Tensor"}],"variants":["Method"]}""").Operators;
+        Assert.Equal(SurfaceExclusion.None, SurfacePolicy.Exclusion(dunders[0]));
+        Assert.Equal(SurfaceExclusion.InPlace, SurfacePolicy.Exclusion(dunders[1]));
     }
 
     [Fact]
@@ -47,6 +53,7 @@ public class SurfacePolicyTests
     [Theory]
     [InlineData("""{"name":"f","opName":"f","overloadName":"","arguments":[{"name":"self","type":"Tensor"},{"name":"a","type":"int","default":"1"},{"name":"b_c","type":"int"}],"returns":[],"variants":["Method"]}""", true, "void F(long a, long bC)")]
     [InlineData("""{"name":"f","opName":"f","overloadName":"","arguments":[{"name":"self","type":"Tensor"}],"returns":[{"type":"Tensor"}],"variants":["Function"]}""", false, "Tensor F(Tensor self)")]
+    [InlineData("""{"name":"f","opName":"f","overloadName":"","arguments":[{"name":"self","type":"Tensor"},{"name":"dim","type":"int[1]","default":"[]"},{"name":"stride","type":"int[2]","default":"1"}],"returns":[],"variants":["Method"]}""", true, "void F(long[] dim = null, long[] stride = null)")]
     [InlineData("""{"name":"f","opName":"f","overloadName":"","arguments":[{"name":"self","type":"Tensor"}],"returns":[{"type":"Tensor"},{"type":"Tensor"}],"variants":["Method"]}""", true, "(Tensor Item1, Tensor Item2) F()")]
     [InlineData("""{"name":"__and__.Tensor","opName":"__and__","overloadName":"Tensor","arguments":[{"name":"self","type":"Tensor"},{"name":"other","type":"Tensor"}],"returns":[{"type":"Tensor"}],"variants":["Method"]}""", true, "Tensor And(Tensor other)")]
     public void Signature_FollowsCSharpRules(string op, bool isInstance, string expected)
