@@ -102,9 +102,9 @@ public sealed class IrCatalog
         // An operator with neither a scalar nor a non-self tensor input can never pair with a
         // sibling, so the overload set is skipped entirely.
         var acceptsScalar = op.Inputs.Any(static a => a.ParsedType.IsScalar);
-        var isPureTensorDispatch = op.Inputs.Any(static a => !a.IsSelf() && a.ParsedType.IsTensor);
+        var acceptsTensor = op.Inputs.Any(static a => !a.IsSelf() && a.ParsedType.IsTensor);
 
-        if (!acceptsScalar && !isPureTensorDispatch)
+        if (!acceptsScalar && !acceptsTensor)
         {
             return false;
         }
@@ -124,7 +124,7 @@ public sealed class IrCatalog
             // Either direction counts: add_Scalar pairs with add_Tensor because it takes a scalar
             // where the sibling takes a tensor, and add_Tensor pairs back through the reverse
             // test.
-            if ((acceptsScalar && siblingHasTensor) || (isPureTensorDispatch && siblingHasScalar))
+            if ((acceptsScalar && siblingHasTensor) || (acceptsTensor && siblingHasScalar))
             {
                 return true;
             }
